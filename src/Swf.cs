@@ -1,0 +1,39 @@
+namespace SwfDownloader
+{
+    /// <summary>
+    /// Holds the configured URLs unchanged, in the order they are read from the config.
+    /// </summary>
+    class Swf
+    {
+        private string pExternalVariables = "";
+        private string pExternalFlashTexts = "";
+        private string pProductData = "";
+        private string pFurniData = "";
+        private string pGordonDir = "";
+        private string pHofFurni = "";
+        private string pGamedata = "";
+
+        public string ExternalVariables { get { return pExternalVariables; } }
+        public string ExternalFlashTexts { get { return pExternalFlashTexts; } }
+        public string HofFurni { get { return pHofFurni; } }
+        public string Furnidata { get { return pFurniData;} }
+        public string Productdata { get { return pProductData; } }
+        public string Gordon { get { return pGordonDir; } }
+        public string Gamedata { get { return pGamedata; } }
+
+        /// <summary>
+        /// The argument order must match the VarRead keys passed in Main. GD is the gordon URL and
+        /// gd is the gamedata value.
+        /// </summary>
+        public Swf(string GD, string EV, string EFt, string PD, string FD, string hf, string gd)
+        {
+            this.pGordonDir = GD;
+            this.pExternalVariables = EV;
+            this.pExternalFlashTexts = EFt;
+            this.pProductData = PD;
+            this.pFurniData = FD;
+            this.pHofFurni = hf;
+            this.pGamedata = gd;
+        }
+    }
+}
