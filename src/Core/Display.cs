@@ -25,8 +25,12 @@ namespace SwfDownloader.Core
 			TITLE = t;
 			
 			Console.Title = TITLE + " V" + VER;
-			Console.WindowWidth = 100;
-			Console.WindowHeight = 35;
+			try
+			{
+				Console.WindowWidth = 100;
+				Console.WindowHeight = 35;
+			}
+			catch (NotSupportedException) { } // a console that cannot be resized keeps its size
 			Console.BackgroundColor = ConsoleColor.Black;
 			Console.ForegroundColor = ConsoleColor.Gray;
 			Console.Clear();
