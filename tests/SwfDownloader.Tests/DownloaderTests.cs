@@ -22,24 +22,14 @@ namespace SwfDownloader.Tests
 
         public void Dispose() => Directory.Delete(root, true);
 
-        // conf.ini as shipped, with file:// URLs; a line in front overrides, since the first key wins.
+        // The shipped conf.ini, pointed at the same sample files through file:// URLs; a line in
+        // front overrides, since the first key wins.
         string WriteConf(params string[] lines)
         {
-            string url = "file://" + Assets;
             Directory.CreateDirectory(root);
             string conf = Path.Combine(root, "conf.ini");
-            File.WriteAllLines(conf, lines.Concat(new[] {
-                "gordon.url=" + url + "/gordon/",
-                "external.variables=" + url + "/gamedata/external_variables.txt",
-                "external.flash.texts=" + url + "/gamedata/external_flash_texts.txt",
-                "productdata=" + url + "/gamedata/productdata.txt",
-                "furnidata=" + url + "/gamedata/furnidata.txt",
-                "hof_furni=" + url + "/dcr/hof_furni",
-                "gamedata=" + url + "/gamedata",
-                "furni.revisionfolder=false",
-                "download.swf.complete=true",
-                "download.icon.furni=true",
-                "download.dcr.furni=true" }));
+            File.WriteAllLines(conf, lines.Concat(File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "conf.ini"))
+                .Select(line => line.Replace("http://127.0.0.1:8765", "file://" + Assets))));
             return conf;
         }
 
