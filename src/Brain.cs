@@ -104,7 +104,7 @@ namespace SwfDownloader
                     string clear = file.Replace("\"", "");
                     if (clear.StartsWith("hh"))
                     {
-                        downloadFile(SwfData.Gordon + clear, thisDir + "localgordon\\" + clear, true);
+                        downloadFile(SwfData.Gordon + "/" + clear, thisDir + "localgordon\\" + clear, true);
                     }
                 }
 
@@ -127,7 +127,7 @@ namespace SwfDownloader
                         clear.ToLower().StartsWith("hat") ||
                         clear.ToLower().StartsWith("hh"))
                     {
-                        downloadFile(SwfData.Gordon + clear, thisDir + "localgordon\\" + clear, true);
+                        downloadFile(SwfData.Gordon + "/" + clear, thisDir + "localgordon\\" + clear, true);
                     }
                 }
             }
