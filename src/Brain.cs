@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Diagnostics.Eventing;
 using System.IO;
 using System.Net;
 using SwfDownloader.Core;
