@@ -303,10 +303,10 @@ namespace SwfDownloader
             {
                 Brain.Log.WriteLine("[Downloader]-> this ReleaseName already exists, you want to continue downloading? [y/n]", Cor.LG);
                 Console.ForegroundColor = ConsoleColor.Gray;
-                string newrD = Console.ReadLine().ToLower();
+                string answer = Console.ReadLine().ToLower();
                 // "s" is accepted along with "y" and "yes". Any other answer, including an empty
                 // line, creates a new suffixed release instead.
-                if (newrD == "s" || newrD == "y" || newrD == "yes")
+                if (answer == "s" || answer == "y" || answer == "yes")
                 {
                     continuar = true;
                 }

@@ -22,18 +22,18 @@ namespace SwfDownloader
         public string Gamedata { get { return pGamedata; } }
 
         /// <summary>
-        /// The argument order must match the VarRead keys passed in Main. GD is the gordon URL and
-        /// gd is the gamedata value.
+        /// The argument order must match the VarRead keys passed in Main.
         /// </summary>
-        public Swf(string GD, string EV, string EFt, string PD, string FD, string hf, string gd)
+        public Swf(string gordon, string externalVariables, string externalFlashTexts, string productData,
+            string furniData, string hofFurni, string gamedata)
         {
-            this.pGordonDir = GD;
-            this.pExternalVariables = EV;
-            this.pExternalFlashTexts = EFt;
-            this.pProductData = PD;
-            this.pFurniData = FD;
-            this.pHofFurni = hf;
-            this.pGamedata = gd;
+            this.pGordonDir = gordon;
+            this.pExternalVariables = externalVariables;
+            this.pExternalFlashTexts = externalFlashTexts;
+            this.pProductData = productData;
+            this.pFurniData = furniData;
+            this.pHofFurni = hofFurni;
+            this.pGamedata = gamedata;
         }
     }
 }
