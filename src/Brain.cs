@@ -46,7 +46,7 @@ namespace SwfDownloader
             Console.ForegroundColor = ConsoleColor.Gray;
             bool revisioning = (VarRead.GetVar("furni.revisionfolder") == "true");
             string releaseName = Console.ReadLine();
-            Downloader main = new Downloader(releaseName, SwfData, revisioning);
+            new Downloader(releaseName, SwfData, revisioning);
             Console.ReadKey();
         }
     }
